@@ -21,7 +21,7 @@ namespace Supabase.Obvanor.Common
         private static readonly IReadOnlyDictionary<string, CustomProviderType> TypesByWireName =
             Enum.GetValues(typeof(CustomProviderType))
                 .Cast<CustomProviderType>()
-                .ToDictionary(type => Helpers.GetMappedToAttr(type).Mapping);
+                .ToDictionary(type => Supabase.Core.Helpers.GetMappedToAttr(type).Mapping);
 
         [JsonPropertyName("id")]
         public required Guid Id { get; init; }

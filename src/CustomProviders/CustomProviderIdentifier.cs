@@ -1,3 +1,5 @@
+using System;
+
 namespace Supabase.Obvanor.CustomProviders;
 
 /// <summary>
@@ -19,4 +21,21 @@ internal static class CustomProviderIdentifier
     /// </summary>
     private static readonly char[] RouteChangingCharacters =
         ['/', '\\', '?', '#', '%'];
+
+    /// <summary>
+    /// The provider's public key: the identifier with the <c>custom:</c> prefix, which an identifier
+    /// already carrying it keeps as it is.
+    /// </summary>
+    internal static string EnsureRoutable(string? identifier)
+    {
+        if (identifier is null)
+            throw new ArgumentNullException(nameof(identifier));
+        if (identifier.Length == 0)
+            throw new ArgumentException("A custom provider identifier cannot be empty.", nameof(identifier));
+        if (identifier.IndexOfAny(RouteChangingCharacters) >= 0)
+            throw new ArgumentException(
+                "A custom provider identifier cannot hold '/', '\\', '?', '#' or '%'.", nameof(identifier));
+
+        return identifier.StartsWith(Prefix, StringComparison.Ordinal) ? identifier : Prefix + identifier;
+    }
 }
