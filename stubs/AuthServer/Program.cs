@@ -124,7 +124,7 @@ internal sealed class Routes(Store store, string serviceKey)
     {
         await Receive(context);
         lock (store)
-            return Results.Json(NewChallenge(store.SignInChallenges, null, context));
+            return Results.Json(NewChallenge(store.SignInChallenges, null));
     }
 
     private async Task<IResult> SignInWithPasskey(HttpContext context)
@@ -148,7 +148,7 @@ internal sealed class Routes(Store store, string serviceKey)
         await Receive(context);
         lock (store)
             return Caller(context) is { } user
-                ? Results.Json(NewChallenge(store.RegistrationChallenges, user, context))
+                ? Results.Json(NewChallenge(store.RegistrationChallenges, user))
                 : NoSession();
     }
 
@@ -364,11 +364,11 @@ internal sealed class Routes(Store store, string serviceKey)
 
     private bool IsAdmin(HttpContext context) => context.Request.Headers.Authorization.ToString() == "Bearer " + serviceKey;
 
-    private static JsonObject NewChallenge(Dictionary<Guid, Challenge> challenges, StoredUser? user, HttpContext context)
+    private static JsonObject NewChallenge(Dictionary<Guid, Challenge> challenges, StoredUser? user)
     {
         var challenge = new Challenge(Guid.NewGuid(), user?.Id, DateTimeOffset.UtcNow.AddMinutes(5));
         challenges[challenge.Id] = challenge;
-        var options = new JsonObject { ["challenge"] = Store.RandomText(32), ["rpId"] = context.Request.Host.Host };
+        var options = new JsonObject { ["challenge"] = Store.RandomText(32) };
         if (user is not null)
             options["user"] = new JsonObject { ["id"] = user.Id.ToString(), ["name"] = user.Email ?? user.Phone ?? user.Web3Account };
         return new JsonObject
