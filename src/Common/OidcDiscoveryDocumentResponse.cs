@@ -32,7 +32,7 @@ internal sealed record OidcDiscoveryDocumentResponse {
     /// The userinfo endpoint.
     /// </summary>
     [JsonPropertyName("userinfo_endpoint")]
-    public required Uri UserInfoEndpoint { get; init; }
+    public Uri? UserInfoEndpoint { get; init; }
 
     /// <summary>
     /// The JWKS URI.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Supabase.Obvanor.Common;
 using Supabase.Obvanor.CreateCustomProvider;
@@ -57,6 +58,13 @@ public class AdminTests(StandIn server) : IClassFixture<StandIn>
         Assert.Equal(new Uri("https://okta.example.com/authorize"), provider.DiscoveryDocument.AuthorizationEndpoint);
         Assert.Empty(provider.DiscoveryDocument.ScopesSupported);
         Assert.True(provider.Enabled);
+
+        // A discovery document may leave out the user info endpoint.
+        var reply = server.Store.CustomProviders[provider.Id].DeepClone().AsObject();
+        reply["discovery_document"]!.AsObject().Remove("userinfo_endpoint");
+        var read = CustomProviderResponse.Read(JsonSerializer.Deserialize<CustomProviderResponse>(reply.ToJsonString()));
+        Assert.Null(read.DiscoveryDocument!.UserInfoEndpoint);
+        Assert.Equal(new Uri("https://okta.example.com/token"), read.DiscoveryDocument.TokenEndpoint);
     }
 
     [Fact]
