@@ -51,8 +51,7 @@ namespace Supabase.Obvanor.Serialization
             {
                 // Read is called directly here, so a JSON null element reaches the fallback and
                 // becomes a JsonElement of kind Null.
-                var item = Read(ref reader, typeof(object), options);
-                list.Add(item);
+                list.Add(Read(ref reader, typeof(object), options));
             }
             return list;
         }
